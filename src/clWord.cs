@@ -996,6 +996,22 @@ namespace clMSOffice
             RangeFormat(wr, sStyle, sFontName, iFontSize, GetFontStyle(BoldEn, ItalicEn, UnderlineEn), wAlign);
 
         }
+        void RangeFormat(Wrd.Range wr, string sStyle = "", string sFontName = "", int iFontSize = 0, int iFontStyle = 0,
+                Wrd.WdParagraphAlignment wAlign = Wrd.WdParagraphAlignment.wdAlignParagraphLeft)
+        {
+            if (sStyle.Length > 0)
+                wr.Style = sStyle;
+            if (sFontName.Length > 0)
+                wr.Font.Name = sFontName;
+            if (iFontSize > 0)
+                wr.Font.Size = iFontSize;
+            // A clear bit turns that style off.
+            wr.Font.Bold = (iFontStyle & c_FontBold) == c_FontBold ? 1 : 0;
+            wr.Font.Italic = (iFontStyle & c_FontItalic) == c_FontItalic ? 1 : 0;
+            wr.Font.Underline = (iFontStyle & c_FontUnderline) == c_FontUnderline ?
+                Wrd.WdUnderline.wdUnderlineSingle : Wrd.WdUnderline.wdUnderlineNone;
+            wr.ParagraphFormat.Alignment = wAlign;
+        }
         int GetFontStyle(bool BoldEn, bool ItalicEn, bool UnderlineEn)
         {
             // Flags combine bitwise: bold and underline give 1 | 4 = 5.

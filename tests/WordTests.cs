@@ -1,0 +1,49 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace clMSOffice.Tests
+{
+    public class WordTests
+    {
+        [Fact]
+        public void PhoneBookBuildsCoverContentsAndUnits()
+        {
+            var d = new Directory();
+            d.Staff("Иванов И.И.", "ул. Ленина, 1", 10, 1);
+            d.Staff("Петров П.П.", "пр. Мира, 5, корп. 2", 11, 3);
+            string[] l = d.Build(d.Word());
+            Assert.Equal(new[] {
+                "[Обычный, center, Times New Roman 14 bold] Управление",
+                "[Обычный, center, Times New Roman 12 italic] телефонный справочник",
+                "[Обычный, left, Times New Roman 10] ",
+                "[Обычный, left, Times New Roman 10] ● Управление\t2",
+                "[Обычный, left, Times New Roman 10] ○ Отдел кадров\t2",
+                "[Обычный, left, Times New Roman 10] ▪ Сектор учёта\t2",
+                "[Обычный, left, Times New Roman 10] ○ Бухгалтерия\t2",
+                "[Обычный, left, Times New Roman 10] ",
+                "[Обычный, left, Times New Roman 10] ",
+                "[page break]",
+                "[Заголовок 1, center, Times New Roman 10] Управление",
+                "[Обычный, center, Times New Roman 10] ул. Ленина, 1",
+                "Иванов И.И. | Специалист | 22-33 / 101 | 7",
+                "[Заголовок 2, center, Times New Roman 10] Отдел кадров",
+                "[Обычный, center, Times New Roman 10] ул. Ленина, 1",
+                "[Заголовок 3, center, Times New Roman 10] Сектор учёта",
+                "[Обычный, center, Times New Roman 10] ул. Ленина, 1",
+                "[Заголовок 2, center, Times New Roman 10] Бухгалтерия",
+                "[Обычный, center, Times New Roman 10] пр. Мира, 5",
+                "Петров П.П. | Специалист | 22-33 / 101 | 7 | пр. Мира, 5, корп. 2" }, l.Skip(3));
+        }
+
+        [Fact]
+        public void PhoneBookWithEmptyIdBuildsNothing()
+        {
+            var d = new Directory();
+            d.tvId.Nodes[0].Text = " ";
+            clWord w = d.Word();
+            w.PhoneBook(d.tvStruct.Nodes[0], d.tvId.Nodes, d.dgvDep.Rows, d.dgvStaff.Rows);
+            Assert.False(File.Exists(Path.Combine(d.sFolder, w.FileName)));
+        }
+    }
+}
