@@ -223,9 +223,11 @@ namespace clMSOffice
 
         public void DocumentClose()
         {
-            // Changes are saved on close.
+            // Changes are saved on close. Clearing w_d makes the next PhoneBook add a fresh
+            // document.
             if (w_d != null)
                 w_d.Close(Wrd.WdSaveOptions.wdSaveChanges, Wrd.WdOriginalFormat.wdWordDocument);
+            w_d = null;
         }
         //Создать справочник
         public void PhoneBook(TreeNode tnStruct, TreeNodeCollection tnDid, DataGridViewRowCollection dgvDep,
@@ -716,12 +718,12 @@ namespace clMSOffice
             foreach (Wrd.Section ad_Sect in ad.Sections)
             {
                 hRange = ad_Sect.Headers[Wrd.WdHeaderFooterIndex.wdHeaderFooterPrimary].Range;
-                hRange.Font.Size = 8.0f;
+                hRange.Font.Size = i_HeaderSize;
                 // The PAGE field in the header supplies the page numbers.
                 hRange.Fields.Add(hRange, Wrd.WdFieldType.wdFieldPage);
                 hRange.ParagraphFormat.Alignment = Wrd.WdParagraphAlignment.wdAlignParagraphRight;
                 fRange = ad_Sect.Footers[Wrd.WdHeaderFooterIndex.wdHeaderFooterPrimary].Range;
-                fRange.Font.Size = 8.0f;
+                fRange.Font.Size = i_HeaderSize;
                 // The padding spaces are added only to non-blank parts.
                 if (sFooterPrefix.Trim().Length > 0)
                     sFooterPrefix += " ";
@@ -750,7 +752,7 @@ namespace clMSOffice
             {
                 // An empty Did cell throws here, and InsertTable's catch then skips the whole
                 // table for this unit.
-                lLoc = Convert.ToInt32(dgvStaff[i].Cells[c_dgvStaffDidIndex].Value.ToString());
+                lLoc = Convert.ToInt32(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value.ToString());
                 if (lLoc == lDid)
                     iCount++;
             }
@@ -826,7 +828,7 @@ namespace clMSOffice
                     int iLine = i = 0;
                     while (i < dgvStaff.Count)
                     {
-                        lLoc = Convert.ToInt32(dgvStaff[i].Cells[c_dgvStaffDidIndex].Value.ToString());
+                        lLoc = Convert.ToInt32(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value.ToString());
                         if (lLoc == lDid)
                         {
                             iCellCount = iCellCount_preset;

@@ -45,5 +45,37 @@ namespace clMSOffice.Tests
             w.PhoneBook(d.tvStruct.Nodes[0], d.tvId.Nodes, d.dgvDep.Rows, d.dgvStaff.Rows);
             Assert.False(File.Exists(Path.Combine(d.sFolder, w.FileName)));
         }
+
+        [Fact]
+        public void OpenSaveCloseThenPhoneBookBuildsNewDocument()
+        {
+            var d = new Directory();
+            string sOpened = Path.Combine(d.sFolder, "opened.txt"), sSaved = Path.Combine(d.sFolder, "saved.txt");
+            File.WriteAllLines(sOpened, new[] { "Первая строка", "Вторая строка" });
+            clWord w = d.Word();
+            w.DocumentOpen(sOpened);
+            w.DocumentSave(sSaved);
+            w.DocumentClose();
+            Assert.Equal(new[] { "Первая строка", "Вторая строка" }, File.ReadAllLines(sOpened));
+            Assert.Equal(new[] { "Первая строка", "Вторая строка" }, File.ReadAllLines(sSaved).Skip(3).Select(s => s.Substring(s.IndexOf("] ") + 2)));
+            string[] l = d.Build(w);
+            Assert.Equal("[Обычный, center, Times New Roman 14 bold] Управление", l[3]);
+            Assert.DoesNotContain(l, s => s.Contains("строка"));
+        }
+
+        [Fact]
+        public void StaffUnitColumnAndFooterSizeAreRead()
+        {
+            var d = new Directory();
+            d.Staff("Иванов И.И.", "ул. Ленина, 1", 10, 0);
+            d.dgvStaff.Rows[0].Cells[9].Value = "1";
+            clWord w = d.Word();
+            w.IndexStaffDidDGV = 9;
+            w.FooterFontSize = 11;
+            string[] l = d.Build(w);
+            Assert.StartsWith("header: [Обычный, right, Times New Roman 11] {PAGE}", l[1]);
+            Assert.StartsWith("footer: [Обычный, left, Times New Roman 11] ", l[2]);
+            Assert.Contains("Иванов И.И. | Специалист | 22-33 / 101 | 7", l);
+        }
     }
 }
