@@ -40,6 +40,15 @@ namespace clMSOffice
         public int BorderTypeSlantDashDot=7;
         public int BorderTypeDouble=8;
 
+        public clExcel()
+        {
+            excelapp = new Microsoft.Office.Interop.Excel.Application();
+            excelappworkbooks = excelapp.Workbooks;
+            excelappworkbook = excelappworkbooks.Add();
+            excelsheets = excelappworkbook.Worksheets;
+            excelworksheet = (Microsoft.Office.Interop.Excel.Worksheet)excelsheets[1];
+        }
+
         ~clExcel()
         {
         }
