@@ -10,6 +10,8 @@ namespace clMSOffice.Tests
         {
             string sFile = Path.GetTempFileName();
             var x = new clExcel();
+            // With no file yet the workbook refuses Save, and clExcel.Save catches that.
+            x.Save("");
             x.Cell("Имя", "A1");
             x.Cell("Телефон", "B1");
             x.CellStart("B2");

@@ -38,10 +38,13 @@ namespace clMSOffice.Tests
                 cmd.ExecuteNonQuery();
             }
             d.Staff("Иванов И.И.", "ул. Ленина, 1", 10, 1, "photo");
+            d.Staff("Петров П.П.", "ул. Ленина, 1", 13, 1, "photo");
             clWord w = d.Word(true);
             w.ClassSQL = new Lic.SqlClass(con);
             w.SqlImageTpl = "SELECT img FROM photo WHERE id = @id";
-            Assert.Contains("[picture 60x80] | Иванов И.И. | Специалист | 22-33 / 101 | 7", d.Build(w));
+            string[] l = d.Build(w);
+            Assert.Contains("[picture 60x80] | Иванов И.И. | Специалист | 22-33 / 101 | 7", l);
+            Assert.Contains("Петров П.П. | Специалист | 22-33 / 101 | 7", l);
         }
     }
 }
