@@ -74,6 +74,7 @@ namespace Microsoft.Office.Interop.Excel
         public XlHAlign? Align;
     }
 
+    // What Worksheet.Range[cell1, cell2] and Range.Columns[i, missing] index: two arguments give a range.
     public class Pair
     {
         internal Func<object, object, Range> f;

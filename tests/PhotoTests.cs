@@ -10,7 +10,7 @@ namespace clMSOffice.Tests
         [Fact]
         public void PhotosFromFilesAreFittedAndTempFolderEmptied()
         {
-            var d = new Directory();
+            var d = new CallingForm();
             string sPhoto = Path.Combine(d.sFolder, "photo.png");
             using (var bmp = new Bitmap(330, 300))
                 bmp.Save(sPhoto, ImageFormat.Png);
@@ -19,13 +19,13 @@ namespace clMSOffice.Tests
             string[] l = d.Build(d.Word(true));
             Assert.Contains("[picture 33x30] | Иванов И.И. | Специалист | 22-33 / 101 | 7", l);
             Assert.Contains("Сидоров С.С. | Специалист | 22-33 / 101 | 7", l);
-            Assert.Empty(System.IO.Directory.GetFiles(Path.Combine(d.sFolder, "temp")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(d.sFolder, "temp")));
         }
 
         [Fact]
         public void PhotoFromDatabaseKeepsItsSize()
         {
-            var d = new Directory();
+            var d = new CallingForm();
             var ms = new MemoryStream();
             using (var bmp = new Bitmap(60, 80))
                 bmp.Save(ms, ImageFormat.Png);

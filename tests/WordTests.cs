@@ -9,7 +9,7 @@ namespace clMSOffice.Tests
         [Fact]
         public void PhoneBookBuildsCoverContentsAndUnits()
         {
-            var d = new Directory();
+            var d = new CallingForm();
             d.Staff("Иванов И.И.", "ул. Ленина, 1", 10, 1);
             d.Staff("Петров П.П.", "пр. Мира, 5, корп. 2", 11, 3);
             string[] l = d.Build(d.Word());
@@ -39,7 +39,7 @@ namespace clMSOffice.Tests
         [Fact]
         public void PhoneBookWithEmptyIdBuildsNothing()
         {
-            var d = new Directory();
+            var d = new CallingForm();
             d.tvId.Nodes[0].Text = " ";
             clWord w = d.Word();
             w.PhoneBook(d.tvStruct.Nodes[0], d.tvId.Nodes, d.dgvDep.Rows, d.dgvStaff.Rows);
@@ -49,7 +49,7 @@ namespace clMSOffice.Tests
         [Fact]
         public void OpenSaveCloseThenPhoneBookBuildsNewDocument()
         {
-            var d = new Directory();
+            var d = new CallingForm();
             string sOpened = Path.Combine(d.sFolder, "opened.txt"), sSaved = Path.Combine(d.sFolder, "saved.txt");
             File.WriteAllLines(sOpened, new[] { "Первая строка", "Вторая строка" });
             clWord w = d.Word();
@@ -66,7 +66,7 @@ namespace clMSOffice.Tests
         [Fact]
         public void StaffUnitColumnAndFooterSizeAreRead()
         {
-            var d = new Directory();
+            var d = new CallingForm();
             d.Staff("Иванов И.И.", "ул. Ленина, 1", 10, 0);
             d.dgvStaff.Rows[0].Cells[9].Value = "1";
             clWord w = d.Word();

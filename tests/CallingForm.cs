@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 
+// Mono's Windows Forms is not safe to use from several test threads at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace clMSOffice.Tests
 {
     /// <summary>
@@ -9,15 +12,15 @@ namespace clMSOffice.Tests
     /// department grid (id, parent id, address in column 4) and a staff grid (name, position,
     /// phone, extension, address, room, staff id, unit id, ..., photo in column 11).
     /// </summary>
-    class Directory
+    class CallingForm
     {
         public TreeView tvStruct = new TreeView(), tvId = new TreeView();
         public DataGridView dgvDep = Grid(5), dgvStaff = Grid(12);
-        public string sFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        public string sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
-        public Directory()
+        public CallingForm()
         {
-            System.IO.Directory.CreateDirectory(sFolder);
+            Directory.CreateDirectory(sFolder);
             TreeNode tnTop = tvStruct.Nodes.Add("Управление"), tnId = tvId.Nodes.Add("1");
             TreeNode tnHr = tnTop.Nodes.Add("Отдел кадров"), tnHrId = tnId.Nodes.Add("2");
             tnHr.Nodes.Add("Сектор учёта");
@@ -47,7 +50,7 @@ namespace clMSOffice.Tests
         public string[] Build(clWord w)
         {
             w.PhoneBook(tvStruct.Nodes[0], tvId.Nodes, dgvDep.Rows, dgvStaff.Rows);
-            return File.ReadAllLines(System.IO.Path.Combine(sFolder, w.FileName));
+            return File.ReadAllLines(Path.Combine(sFolder, w.FileName));
         }
     }
 }
