@@ -87,9 +87,14 @@ namespace Microsoft.Office.Interop.Word
                 return Pending;
             return pos > 0 ? Chars[pos - 1].F : pos < Chars.Count ? Chars[pos].F : new FontInfo();
         }
+        // The index of the mark that ends the paragraph holding pos, or -1 in the tail.
+        public int EndAt(int pos)
+        {
+            return Chars.FindIndex(Math.Min(pos, Chars.Count), c => c.Ends);
+        }
         public ParaInfo ParaAt(int pos)
         {
-            int t = Chars.FindIndex(Math.Min(pos, Chars.Count), c => c.Ends);
+            int t = EndAt(pos);
             return t < 0 ? Tail : Chars[t].P;
         }
         public List<ParaInfo> Paras(int start, int end)
@@ -360,10 +365,12 @@ namespace Microsoft.Office.Interop.Word
                     continue;
                 if (c[i].P.Style.StartsWith(ReferenceType.ToString()) && --n == 0)
                 {
-                    var text = c.GetRange(b, i - b).Where(x => x.C != '\f');
-                    int page = 1 + c.Take(b).Concat(c.Skip(b).TakeWhile(x => x.C == '\f')).Count(x => x.C == '\f');
-                    string sRef = ReferenceKind == WdReferenceKind.wdPageNumber ? page.ToString()
-                        : new string(text.Select(x => x.C).ToArray());
+                    // The text starts after the paragraph's leading page breaks, on the page they open.
+                    int k = b;
+                    while (c[k].C == '\f')
+                        k++;
+                    string sRef = ReferenceKind == WdReferenceKind.wdPageNumber ? (1 + c.Take(k).Count(x => x.C == '\f')).ToString()
+                        : new string(c.GetRange(k, i - k).Where(x => x.C != '\f').Select(x => x.C).ToArray());
                     s.Insert(iStart, Story.Make(sRef));
                     return;
                 }
@@ -383,7 +390,7 @@ namespace Microsoft.Office.Interop.Word
         public void Select() { }
         public void EndOf(ref object Unit, object Extend)
         {
-            int t = s.Chars.FindIndex(Math.Min(iEnd, s.Chars.Count), c => c.Ends);
+            int t = s.EndAt(iEnd);
             iStart = iEnd = t < 0 ? s.Chars.Count : (WdUnits)Unit == WdUnits.wdParagraph ? t + 1 : t;
         }
         public void MoveLeft(ref object Unit, ref object Count, ref object Extend)
@@ -567,14 +574,7 @@ namespace Microsoft.Office.Interop.Word
         public Range Range { get { return new Range(s, Cell(1, 1).Range.Start, s.Chars.IndexOf(Last) + 1); } }
         public Borders Borders { get; } = new Borders();
         public Rows Rows { get; } = new Rows();
-        public Dictionary<int, Column> Columns
-        {
-            get
-            {
-                return Enumerable.Range(1, Rows.Cells.Max(r => r.Count)).ToDictionary(i => i,
-                    i => new Column { Cells = new Cells { l = Rows.Cells.Where(r => r.Count >= i).Select(r => r[i - 1]).ToList() } });
-            }
-        }
+        public Columns Columns { get { return new Columns { rows = Rows.Cells }; } }
         public Cell Cell(int Row, int Column) { return Rows.Cells[Row - 1][Column - 1]; }
     }
 
@@ -582,6 +582,15 @@ namespace Microsoft.Office.Interop.Word
     {
         internal List<List<Cell>> Cells = new List<List<Cell>>();
         public WdRowHeightRule HeightRule { get; set; }
+    }
+
+    public class Columns
+    {
+        internal List<List<Cell>> rows;
+        public Column this[int Index]
+        {
+            get { return new Column { Cells = new Cells { l = rows.Where(r => r.Count >= Index).Select(r => r[Index - 1]).ToList() } }; }
+        }
     }
 
     public class Column
