@@ -63,7 +63,8 @@ namespace clMSOffice
         public string GetCell(string sIndex = "A1")
         {
             excelcells = excelworksheet.get_Range(sIndex);
-            return excelcells.Value2;
+            // Value2 holds a number or a boolean as such, so it is turned into text here.
+            return ((object)excelcells.Value2)?.ToString();
         }
 
         /// <summary>
@@ -248,7 +249,7 @@ namespace clMSOffice
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 

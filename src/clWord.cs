@@ -192,6 +192,11 @@ namespace clMSOffice
         }
         public void Close()
         {
+            // Word is quit, so no instance is left running. The next call starts a new one.
+            if (w_a != null)
+                w_a.Quit(Wrd.WdSaveOptions.wdSaveChanges);
+            w_a = null;
+            w_d = null;
             Init();
         }
         //Открыть документ
@@ -266,6 +271,9 @@ namespace clMSOffice
 
                 //Вставить титульный лист
                 Wrd.Range newRange = w_d.Range();
+                // Start from 0 again: an earlier PhoneBook call leaves the cursor where its cover
+                // ended.
+                range_start = 0;
                 InsertText(newRange, "\r", "Обычный", s_FontName, i_FontSize, 0);
                 newRange.InsertBreak();
                 // Body offsets start here: the "\r" moved range_start to 1 and the page break
@@ -598,9 +606,9 @@ namespace clMSOffice
             curRange.ListFormat.ListLevelNumber = LevelNumber;
             curRange.Select();
             // IdxStruct is the heading's position among the document's headings, and the top
-            // unit's heading is item 1. pb_structContent and pb_structCRList both walk the tree
-            // node first, then children, in sibling order. If either order changes, the entries
-            // point at the wrong headings.
+            // unit's heading is item 1. The text and the page number both refer to it.
+            // pb_structContent and pb_structCRList both walk the tree node first, then children,
+            // in sibling order. If either order changes, the entries point at the wrong headings.
             curRange.InsertCrossReference(ref oMissingRange, Wrd.WdReferenceKind.wdContentText,
                                         Convert.ToString(IdxStruct++), true, ref oMissing, ref oMissing, ref oMissing);
             MoveToEndOfParagraph(wa);
@@ -611,7 +619,7 @@ namespace clMSOffice
             curRange.ParagraphFormat.TabStops.Add(wa.CentimetersToPoints(c_TabRightMargin),
                                                     Wrd.WdAlignmentTabAlignment.wdRight, Wrd.WdTabLeader.wdTabLeaderDots);
             curRange.InsertCrossReference(ref oMissingRange, Wrd.WdReferenceKind.wdPageNumber,
-                                        Convert.ToString(Idx + 1), true, ref oMissing, ref oMissing, ref oMissing);
+                                        Convert.ToString(IdxStruct - 1), true, ref oMissing, ref oMissing, ref oMissing);
             MoveToEndOfParagraph(wa);
             // Open a new paragraph and step into it, so the next entry starts on its own line.
             wa.Selection.Paragraphs.Add(oMissing);
@@ -750,9 +758,8 @@ namespace clMSOffice
             iCount = i = 0;
             for (; i < dgvStaff.Count; i++)
             {
-                // An empty Did cell throws here, and InsertTable's catch then skips the whole
-                // table for this unit.
-                lLoc = Convert.ToInt32(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value.ToString());
+                // A row whose Did cell is empty or not a number belongs to no unit.
+                lLoc = long.TryParse(Convert.ToString(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value), out lLoc) ? lLoc : -1;
                 if (lLoc == lDid)
                     iCount++;
             }
@@ -828,7 +835,7 @@ namespace clMSOffice
                     int iLine = i = 0;
                     while (i < dgvStaff.Count)
                     {
-                        lLoc = Convert.ToInt32(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value.ToString());
+                        lLoc = long.TryParse(Convert.ToString(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value), out lLoc) ? lLoc : -1;
                         if (lLoc == lDid)
                         {
                             iCellCount = iCellCount_preset;
@@ -861,6 +868,7 @@ namespace clMSOffice
                                                 // saving, which is why that does no harm.
                                                 sImageFile = sTmpImgFile + Convert.ToString(iLine) + sPicExt;
                                                 img.Save(sImageFile);
+                                                img.Dispose();
                                                 if (File.Exists(sImageFile))
                                                 {
                                                     vr.Select();

@@ -69,7 +69,7 @@ namespace Microsoft.Office.Interop.Excel
 
     class CellData
     {
-        public string Value;
+        public object Value;
         public bool Bold, Italic, Underline;
         public XlHAlign? Align;
     }
@@ -146,10 +146,11 @@ namespace Microsoft.Office.Interop.Excel
                     a(w.cells[(r, c)]);
                 }
         }
-        public string Value2
+        // As in Excel, a text that reads as a number is kept as a double.
+        public dynamic Value2
         {
             get { return w.cells.TryGetValue((r1, c1), out CellData d) ? d.Value : null; }
-            set { Each(d => d.Value = value); }
+            set { object v = value; Each(d => d.Value = double.TryParse(v as string, out double x) ? x : v); }
         }
         public Range get_Offset(int RowOffset, int ColumnOffset)
         {

@@ -191,6 +191,8 @@ namespace Microsoft.Office.Interop.Word
         public Document ActiveDocument { get { return Documents.Active; } }
         public Selection Selection { get { return ActiveDocument.Selection; } }
         public float CentimetersToPoints(float Centimeters) { return Centimeters * 72 / 2.54f; }
+        // There is no process to end.
+        public void Quit(WdSaveOptions SaveChanges) { }
     }
 
     public class Documents

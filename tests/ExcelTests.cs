@@ -10,8 +10,8 @@ namespace clMSOffice.Tests
         {
             string sFile = Path.GetTempFileName();
             var x = new clExcel();
-            // With no file yet the workbook refuses Save, and clExcel.Save catches that.
-            x.Save("");
+            // A path that can't be written fails, and the caller is told.
+            Assert.ThrowsAny<IOException>(() => x.Save(Path.Combine(sFile, "a.xlsx")));
             x.Cell("Имя", "A1");
             x.Cell("Телефон", "B1");
             x.CellStart("B2");
@@ -36,6 +36,9 @@ namespace clMSOffice.Tests
             File.Delete(sFile);
             x.Save("");
             Assert.Equal(11, File.ReadAllLines(sFile).Length);
+            // Excel keeps a number as a number, and GetCell reads it as text.
+            x.Cell("22", "E5");
+            Assert.Equal("22", x.GetCell("E5"));
         }
     }
 }

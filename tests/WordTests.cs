@@ -12,6 +12,8 @@ namespace clMSOffice.Tests
             var d = new CallingForm();
             d.Staff("Иванов И.И.", "ул. Ленина, 1", 10, 1);
             d.Staff("Петров П.П.", "пр. Мира, 5, корп. 2", 11, 3);
+            // A staff row with no unit id belongs to no table.
+            d.dgvStaff.Rows.Add("Сидоров С.С.");
             string[] l = d.Build(d.Word());
             Assert.Equal(new[] {
                 "[Обычный, center, Times New Roman 14 bold] Управление",
@@ -61,6 +63,11 @@ namespace clMSOffice.Tests
             string[] l = d.Build(w);
             Assert.Equal("[Обычный, center, Times New Roman 14 bold] Управление", l[3]);
             Assert.DoesNotContain(l, s => s.Contains("строка"));
+            // The next PhoneBook into an opened document writes from its start again, so the
+            // opened text follows the new body.
+            w.DocumentOpen(sOpened);
+            l = d.Build(w);
+            Assert.Equal(new[] { "Первая строка", "Вторая строка" }, l.Skip(l.Length - 2).Select(s => s.Substring(s.IndexOf("] ") + 2)));
         }
 
         [Fact]
