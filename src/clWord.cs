@@ -167,7 +167,7 @@ namespace clMSOffice
                 Progress_Total.Value = 0;
                 Progress_Total.Minimum = 0;
                 // Maximum is 100, so the Total values 20 and 70 read as percentages.
-                Progress_Total.Maximum = c_ImageWidth;
+                Progress_Total.Maximum = 100;
             }
         }
         public ProgressBar ProgressBarItem
@@ -177,7 +177,7 @@ namespace clMSOffice
                 Progress_Item = value;
                 Progress_Item.Value = 0;
                 Progress_Item.Minimum = 0;
-                Progress_Item.Maximum = c_ImageWidth;
+                Progress_Item.Maximum = 100;
             }
         }
         
@@ -848,7 +848,7 @@ namespace clMSOffice
                                 // If the URL is empty, no image came back, saving failed or
                                 // anything threw, cThumb still holds this cell for the merge that
                                 // follows.
-                                if (j == 0 && b_ThumbEn) //ячейка с фоткой
+                                if (j == c_ColumnFoto && b_ThumbEn) //ячейка с фоткой
                                 {
                                     cThumb = tCell;
                                     try
@@ -1043,11 +1043,11 @@ namespace clMSOffice
             s_PostFix = s_Path = "";
             s_FileName = "Телефонный справочник.docx";
             range_start = 0;
-            i_dgvAddressIndex = 4;
-            i_dgvParentIdIndex = 1;
-            i_dgvStaffDidIndex = 7;
+            i_dgvAddressIndex = c_dgvAddressIndex;
+            i_dgvParentIdIndex = c_dgvParentIdIndex;
+            i_dgvStaffDidIndex = c_dgvStaffDidIndex;
             i_FontSize = c_FontSize;
-            i_HeaderSize = 8;
+            i_HeaderSize = c_HeaderSize;
             i_ThumbWidth = c_ThumbWidth; i_ThumbHeight = c_ThumbHeight;
         }
     }
