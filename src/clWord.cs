@@ -338,7 +338,7 @@ namespace clMSOffice
             int i;
             try
             {
-                long lParentId;
+                long lId;
 
                 for (i = 0; i < dgvDep.Count; i++)
                 {
@@ -346,8 +346,8 @@ namespace clMSOffice
                     {
                         // Rows with an empty id are skipped. A non-numeric id or an empty address
                         // cell ends the search with "".
-                        lParentId = Convert.ToInt32(dgvDep[i].Cells[i_dgvIdIndex].Value.ToString());
-                        if (lParentId == lDid)
+                        lId = Convert.ToInt32(dgvDep[i].Cells[i_dgvIdIndex].Value.ToString());
+                        if (lId == lDid)
                         {
                             sAddr = dgvDep[i].Cells[i_dgvAddressIndex].Value.ToString().Trim();
                             break;
@@ -363,7 +363,7 @@ namespace clMSOffice
         void GetAddressListByDid(long lDid, DataGridViewRowCollection dgvDep)
         {
             int i;
-            long lParentId, lLoc = lDid;
+            long lId, lLoc = lDid;
 
             lsAddress.Clear();
             try
@@ -374,8 +374,8 @@ namespace clMSOffice
                     {
                         if (dgvDep[i].Cells[i_dgvIdIndex].Value != null)
                         {
-                            lParentId = Convert.ToInt32(dgvDep[i].Cells[i_dgvIdIndex].Value.ToString());
-                            if (lParentId == lLoc)
+                            lId = Convert.ToInt32(dgvDep[i].Cells[i_dgvIdIndex].Value.ToString());
+                            if (lId == lLoc)
                             {
                                 // Inserting at 0 keeps the list root first.
                                 lsAddress.Insert(0, dgvDep[i].Cells[i_dgvAddressIndex].Value.ToString().Trim());
@@ -593,12 +593,12 @@ namespace clMSOffice
         void pb_structCRItem(Wrd.Application wa, Wrd.ListTemplate lt, int LevelNumber, int Idx, ref int IdxStruct)
         {
             //Переменные
-            object oMissingRange;
+            object oReferenceType;
             object oMissing = Type.Missing;
             
             var ad = wa.ActiveDocument;
             Wrd.Range curRange = ad.Range();
-            oMissingRange = "Заголовок";
+            oReferenceType = "Заголовок";
             curRange = wa.Selection.Range;
             // Continuing the previous list keeps every entry in one list. The level number picks
             // the bullet and indent.
@@ -609,7 +609,7 @@ namespace clMSOffice
             // unit's heading is item 1. The text and the page number both refer to it.
             // pb_structContent and pb_structCRList both walk the tree node first, then children,
             // in sibling order. If either order changes, the entries point at the wrong headings.
-            curRange.InsertCrossReference(ref oMissingRange, Wrd.WdReferenceKind.wdContentText,
+            curRange.InsertCrossReference(ref oReferenceType, Wrd.WdReferenceKind.wdContentText,
                                         Convert.ToString(IdxStruct++), true, ref oMissing, ref oMissing, ref oMissing);
             MoveToEndOfParagraph(wa);
             wa.Selection.TypeText("\t");
@@ -618,7 +618,7 @@ namespace clMSOffice
             // The right tab with dot leader pushes the page number to c_TabRightMargin cm.
             curRange.ParagraphFormat.TabStops.Add(wa.CentimetersToPoints(c_TabRightMargin),
                                                     Wrd.WdAlignmentTabAlignment.wdRight, Wrd.WdTabLeader.wdTabLeaderDots);
-            curRange.InsertCrossReference(ref oMissingRange, Wrd.WdReferenceKind.wdPageNumber,
+            curRange.InsertCrossReference(ref oReferenceType, Wrd.WdReferenceKind.wdPageNumber,
                                         Convert.ToString(IdxStruct - 1), true, ref oMissing, ref oMissing, ref oMissing);
             MoveToEndOfParagraph(wa);
             // Open a new paragraph and step into it, so the next entry starts on its own line.
@@ -794,8 +794,8 @@ namespace clMSOffice
 
                 if (staffCount > 0)
                 {
-                    Wrd.Table tScheme = null;
-                    Wrd.Cell cThumb = null;
+                    Wrd.Table tStaff = null;
+                    Wrd.Cell cMergeCell = null;
                     long lLoc;
                     int iCellCount, iCellCount_preset;
                     // Six data columns, plus a leading photo column when thumbnails are on.
@@ -804,12 +804,12 @@ namespace clMSOffice
                         iCellCount_preset++;
                     // One row per matching staff entry. dgvStaffCount and the fill loop must pick
                     // the same rows or rows are left empty or overrun.
-                    tScheme = ad.Tables.Add(crange, staffCount, iCellCount_preset);
+                    tStaff = ad.Tables.Add(crange, staffCount, iCellCount_preset);
                     // Clearing spacing and indents keeps rows compact whatever the "Обычный" style
                     // sets.
-                    SetSingleParagraph(tScheme.Range);
-                    tScheme.Borders.Enable = TableBorders ? 1 : 0;
-                    tScheme.Rows.HeightRule = Wrd.WdRowHeightRule.wdRowHeightAuto;
+                    SetSingleParagraph(tStaff.Range);
+                    tStaff.Borders.Enable = TableBorders ? 1 : 0;
+                    tStaff.Rows.HeightRule = Wrd.WdRowHeightRule.wdRowHeightAuto;
                     
                     string sImgFld, sTmpImgFile, sUrl, sImageFile, sPicExt;
                     float fColWidth;
@@ -829,7 +829,7 @@ namespace clMSOffice
                         else
                             fColWidth = i < PH_Table_preWidth.Length ? PH_Table_preWidth[i] : 2.0f;
 
-                        tScheme.Columns[i + 1].Cells.SetWidth(wa.CentimetersToPoints(fColWidth),
+                        tStaff.Columns[i + 1].Cells.SetWidth(wa.CentimetersToPoints(fColWidth),
                             Wrd.WdRulerStyle.wdAdjustNone);
                     }
                     int iLine = i = 0;
@@ -843,14 +843,14 @@ namespace clMSOffice
 
                             for (iColumn = j = 0; j < iCellCount; j++)
                             {
-                                Wrd.Cell tCell = tScheme.Cell(iLine, j + 1);
+                                Wrd.Cell tCell = tStaff.Cell(iLine, j + 1);
                                 Wrd.Range vr = tCell.Range;
                                 // If the URL is empty, no image came back, saving failed or
-                                // anything threw, cThumb still holds this cell for the merge that
-                                // follows.
+                                // anything threw, cMergeCell still holds this cell for the merge
+                                // that follows.
                                 if (j == c_ColumnFoto && b_ThumbEn) //ячейка с фоткой
                                 {
-                                    cThumb = tCell;
+                                    cMergeCell = tCell;
                                     try
                                     {
                                         sUrl = dgvStaff[i].Cells[c_dgvStaffFotoIndex].Value.ToString().Trim();
@@ -877,7 +877,7 @@ namespace clMSOffice
                                                     vr.Select();
                                                     // The photo cell is filled, so it must not be merged
                                                     // with the first data cell.
-                                                    cThumb = null;
+                                                    cMergeCell = null;
                                                 }
                                             }
                                         }
@@ -900,31 +900,31 @@ namespace clMSOffice
                                 // first data cell. The merge removes one cell from the row, so j
                                 // and iCellCount step back or Cell(iLine, j + 1) would skip the
                                 // next cell.
-                                if (iColumn == 1 && b_ThumbEn && cThumb != null)
+                                if (iColumn == 1 && b_ThumbEn && cMergeCell != null)
                                 {
-                                    cThumb.Merge(tCell);
+                                    cMergeCell.Merge(tCell);
                                     j--;
                                     iCellCount--;
                                 }
                                 if (iColumn == 3)
-                                    cThumb = tCell;
+                                    cMergeCell = tCell;
                                 // The third and fourth data columns (staff columns 2 and 3) always
                                 // end up as one cell.
                                 if (iColumn == 4)
                                 {
-                                    cThumb.Merge(tCell);
+                                    cMergeCell.Merge(tCell);
                                     j--;
                                     iCellCount--;
                                 }
                                 if (iColumn == 5)
-                                    cThumb = tCell;
+                                    cMergeCell = tCell;
                                 if (iColumn == 6)
                                 {
                                     // The last cell is merged into the fifth only when it is
                                     // empty, for example when the address matched the heading.
-                                    if (cThumb != null && sUrl.Length == 0)//last column empty
+                                    if (cMergeCell != null && sUrl.Length == 0)//last column empty
                                     {
-                                        cThumb.Merge(tCell);
+                                        cMergeCell.Merge(tCell);
                                         j--;
                                         iCellCount--;
                                     }
