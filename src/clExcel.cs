@@ -97,9 +97,9 @@ namespace clMSOffice
         public void CellOffset(string sValue, int X, int Y, int FontBIUBits = 0)
         {
             Microsoft.Office.Interop.Excel.Range r = excelcells.get_Offset(Y, X);
-            r.Font.Bold = (((FontBIUBits & FontBitBold) == FontBitBold)?true:false);
-            r.Font.Italic = (((FontBIUBits & FontBitItalic) == FontBitItalic) ? true : false);
-            r.Font.Underline = (((FontBIUBits & FontBitUnderline) == FontBitUnderline) ? true : false);
+            r.Font.Bold = (FontBIUBits & FontBitBold) == FontBitBold;
+            r.Font.Italic = (FontBIUBits & FontBitItalic) == FontBitItalic;
+            r.Font.Underline = (FontBIUBits & FontBitUnderline) == FontBitUnderline;
             r.Value2 = sValue;
         }
 
@@ -224,32 +224,25 @@ namespace clMSOffice
 
         public void Save(string sFileName="")
         {
-            try
+            // An empty name saves to the workbook's current file. Any other name saves to that
+            // path and leaves the access mode unchanged.
+            if (sFileName.Length == 0)
             {
-                // An empty name saves to the workbook's current file. Any other name saves to that
-                // path and leaves the access mode unchanged.
-                if (sFileName.Length == 0)
-                {
-                    excelappworkbook.Save();
-                }
-                else
-                {
-                    excelappworkbook.SaveAs(sFileName,System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value,
-                        Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,
-                        System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value,
-                        System.Reflection.Missing.Value);
-                }
+                excelappworkbook.Save();
             }
-            catch (Exception)
+            else
             {
-                throw;
+                excelappworkbook.SaveAs(sFileName,System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value,
+                    Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,
+                    System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value,
+                    System.Reflection.Missing.Value);
             }
         }
 

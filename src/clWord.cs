@@ -368,29 +368,24 @@ namespace clMSOffice
             lsAddress.Clear();
             try
             {
-                while (true)
+                for (i = 0; i < dgvDep.Count; i++)
                 {
-                    for (i = 0; i < dgvDep.Count; i++)
+                    if (dgvDep[i].Cells[i_dgvIdIndex].Value != null)
                     {
-                        if (dgvDep[i].Cells[i_dgvIdIndex].Value != null)
+                        lId = Convert.ToInt32(dgvDep[i].Cells[i_dgvIdIndex].Value.ToString());
+                        if (lId == lLoc)
                         {
-                            lId = Convert.ToInt32(dgvDep[i].Cells[i_dgvIdIndex].Value.ToString());
-                            if (lId == lLoc)
-                            {
-                                // Inserting at 0 keeps the list root first.
-                                lsAddress.Insert(0, dgvDep[i].Cells[i_dgvAddressIndex].Value.ToString().Trim());
-                                lLoc = Convert.ToInt32(dgvDep[i].Cells[i_dgvParentIdIndex].Value.ToString());
-                                if (lLoc <= 0)
-                                    break;
-                                // Restart the scan (i++ makes it 0) to look up the parent. The
-                                // chain ends when ParentId is 0 or less, or when no row has that
-                                // id. An exception keeps what was collected so far.
-                                i = -1;
-                            }
+                            // Inserting at 0 keeps the list root first.
+                            lsAddress.Insert(0, dgvDep[i].Cells[i_dgvAddressIndex].Value.ToString().Trim());
+                            lLoc = Convert.ToInt32(dgvDep[i].Cells[i_dgvParentIdIndex].Value.ToString());
+                            if (lLoc <= 0)
+                                break;
+                            // Restart the scan (i++ makes it 0) to look up the parent. The
+                            // chain ends when ParentId is 0 or less, or when no row has that
+                            // id. An exception keeps what was collected so far.
+                            i = -1;
                         }
                     }
-                    // Both exits arrive here, so the while runs a single pass.
-                    break;
                 }
             }
             catch { }
@@ -491,7 +486,7 @@ namespace clMSOffice
                 // Push this unit's address and pop it after its subtree. While the children are
                 // built, lsAddress holds the addresses of the whole ancestor chain, which
                 // GetValidAddress falls back on.
-                lsAddress.Add(GetAddressByDid(Convert.ToInt32(SIdFromStruct(tnThis, tnDid)), dgvDep));
+                lsAddress.Add(GetAddressByDid(lDid, dgvDep));
 
                 iLevel = tnThis.Level;
                 sAddress = GetValidAddress(tnThis, tnDid, dgvDep);
@@ -596,10 +591,8 @@ namespace clMSOffice
             object oReferenceType;
             object oMissing = Type.Missing;
             
-            var ad = wa.ActiveDocument;
-            Wrd.Range curRange = ad.Range();
             oReferenceType = "Заголовок";
-            curRange = wa.Selection.Range;
+            Wrd.Range curRange = wa.Selection.Range;
             // Continuing the previous list keeps every entry in one list. The level number picks
             // the bullet and indent.
             curRange.ListFormat.ApplyListTemplateWithLevel(lt, true, Wrd.WdListApplyTo.wdListApplyToThisPointForward);
@@ -668,7 +661,6 @@ namespace clMSOffice
 
             IdxStruct = 1;
             lvls = new List<int>();
-            lvls.Clear();
 
             if (Progress_Item != null)
             {
