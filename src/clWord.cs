@@ -585,7 +585,7 @@ namespace clMSOffice
         /// Works entirely through wa.Selection, so the selection must not be moved by anything else
         /// while the list is built.
         /// </summary>
-        void pb_structCRItem(Wrd.Application wa, Wrd.ListTemplate lt, int LevelNumber, int Idx, ref int IdxStruct)
+        void pb_structCRItem(Wrd.Application wa, Wrd.ListTemplate lt, int LevelNumber, ref int IdxStruct)
         {
             //Переменные
             object oReferenceType;
@@ -630,7 +630,7 @@ namespace clMSOffice
             }
             for (i = 0; i < tnStructs.Count; i++)
             {
-                pb_structCRItem(wa, lt, tnStructs[i].Level - BaseLevel + 1, i, ref IdxStruct);
+                pb_structCRItem(wa, lt, tnStructs[i].Level - BaseLevel + 1, ref IdxStruct);
                 if (Progress_Item != null)
                 {
                     Progress_Item.Value += 1;
@@ -694,7 +694,7 @@ namespace clMSOffice
             curRange.Start = curRange.End = range_start;
             curRange.Select();
             //Вставить элемент для самого верхнего уровня
-            pb_structCRItem(wa, lt, 1, 0, ref IdxStruct);
+            pb_structCRItem(wa, lt, 1, ref IdxStruct);
 
             //Вставить элементы для вложенных страниц
             if (tnStruct.Nodes != null && tnStruct.Nodes.Count > 0)
