@@ -750,12 +750,18 @@ namespace clMSOffice
             iCount = i = 0;
             for (; i < dgvStaff.Count; i++)
             {
-                // A row whose Did cell is empty or not a number belongs to no unit.
-                lLoc = long.TryParse(Convert.ToString(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value), out lLoc) ? lLoc : -1;
+                lLoc = StaffDid(dgvStaff[i]);
                 if (lLoc == lDid)
                     iCount++;
             }
             return iCount;
+        }
+        // dgvStaffCount and InsertTable read a row's unit id here, so both pick the same rows. A row
+        // whose Did cell is empty or not a number belongs to no unit.
+        long StaffDid(DataGridViewRow dgvRow)
+        {
+            long lDid;
+            return long.TryParse(Convert.ToString(dgvRow.Cells[i_dgvStaffDidIndex].Value), out lDid) ? lDid : -1;
         }
         
         void SetSingleParagraph(Wrd.Range vr)
@@ -827,7 +833,7 @@ namespace clMSOffice
                     int iLine = i = 0;
                     while (i < dgvStaff.Count)
                     {
-                        lLoc = long.TryParse(Convert.ToString(dgvStaff[i].Cells[i_dgvStaffDidIndex].Value), out lLoc) ? lLoc : -1;
+                        lLoc = StaffDid(dgvStaff[i]);
                         if (lLoc == lDid)
                         {
                             iCellCount = iCellCount_preset;
